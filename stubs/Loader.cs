@@ -16,7 +16,7 @@ namespace Verse
         /// Loads a mod folder as the game does: constructs each Mod subclass in its Assemblies/ with
         /// its ModContentPack, then fills DefDatabase from its Defs/**/*.xml.
         /// </summary>
-        public static ModContentPack LoadMod(string folder)
+        public static void LoadMod(string folder)
         {
             var content = new ModContentPack(Path.GetFullPath(folder));
             RunningMods.Add(content);
@@ -34,7 +34,6 @@ namespace Verse
             if (Directory.Exists(defs))
                 foreach (var file in Directory.GetFiles(defs, "*.xml", SearchOption.AllDirectories))
                     foreach (var node in XDocument.Load(file).Root.Elements()) LoadDef(node);
-            return content;
         }
 
         /// <summary>Sets the fields the stand-in's def type has; the game's other fields are skipped.</summary>
