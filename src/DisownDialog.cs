@@ -315,6 +315,7 @@ namespace Disownment
         /// Lowercases defNames from both directions and tests them by substring, with precedence
         /// Divorce, then Break up, then Renounce or Disown, then Remove. Because these are
         /// substring tests, any defName containing e.g. "child" or "son" counts as parent/child.
+        /// A name starting with "ex" is an ended tie and counts as neither marriage nor romance.
         /// </summary>
         private string GetActionLabel(Pawn other, List<string> relDefNames)
         {
@@ -331,8 +332,8 @@ namespace Disownment
             }
             catch { }
 
-            bool isMarried = names.Any(n => n.Contains("spouse") || n.Contains("married") || n.Contains("husband") || n.Contains("wife"));
-            bool isRomance = names.Any(n => n.Contains("lover") || n.Contains("romantic") || n.Contains("fiance") || n.Contains("romance"));
+            bool isMarried = names.Any(n => !n.StartsWith("ex") && (n.Contains("spouse") || n.Contains("married") || n.Contains("husband") || n.Contains("wife")));
+            bool isRomance = names.Any(n => !n.StartsWith("ex") && (n.Contains("lover") || n.Contains("romantic") || n.Contains("fiance") || n.Contains("romance")));
             bool isParentChild = names.Any(n => n.Contains("parent") || n.Contains("child") || n.Contains("birth") || n.Contains("blood") || n.Contains("son") || n.Contains("daughter"));
 
             // Marriage is checked first, so a pair with both spouse and lover names gets Divorce.
@@ -377,8 +378,8 @@ namespace Disownment
             catch { }
             // Flags come from names in both directions and can overlap; a spouse who also holds a
             // blood relation sets both the married and the parent/child flags.
-            bool wasMarried = relLabels.Any(n => n.Contains("spouse") || n.Contains("married"));
-            bool wasRomance = relLabels.Any(n => n.Contains("lover") || n.Contains("romantic") || n.Contains("fiance"));
+            bool wasMarried = relLabels.Any(n => !n.StartsWith("ex") && (n.Contains("spouse") || n.Contains("married")));
+            bool wasRomance = relLabels.Any(n => !n.StartsWith("ex") && (n.Contains("lover") || n.Contains("romantic") || n.Contains("fiance")));
             bool wasParentChild = relLabels.Any(n => n.Contains("parent") || n.Contains("child") || n.Contains("birth") || n.Contains("blood") || n.Contains("son") || n.Contains("daughter"));
 
             // determine specific parent/child subrelation on actor->victim before removal
@@ -526,7 +527,7 @@ namespace Disownment
             }
             if (raw.Contains("brother") || raw.Contains("sister") || raw.Contains("sibling")) return isMale ? "Brother" : isFemale ? "Sister" : "Sibling";
             if (raw.Contains("fiance") || raw.Contains("fianc")) return isMale ? "Fiancé" : isFemale ? "Fiancée" : "Fiancé";
-            if (raw.Contains("lover") || raw.Contains("romantic") || raw.Contains("romance")) return isMale ? "Lover" : isFemale ? "Lover" : "Lover";
+            if (!raw.StartsWith("ex") && (raw.Contains("lover") || raw.Contains("romantic") || raw.Contains("romance"))) return isMale ? "Lover" : isFemale ? "Lover" : "Lover";
             // Fallback: capitalize first letter of the def label (keeps specific defs like 'Cousin')
             var result = char.ToUpper(raw[0]) + raw.Substring(1);
             return result;

@@ -139,6 +139,7 @@ public class DisownTests
     [InlineData("Parent", "Renounce", "Disown_Renounced", null)]
     [InlineData("Child", "Disown", "Disown_Disowned", null)]
     [InlineData("Lover", "Break up", "Disown_Opinion_BrokeUp", "Incident Test_BreakUp ran on Map 0")]
+    [InlineData("ExSpouse", "Remove", null, null)]
     public void RemovalWaitsForConfirmThenGivesTheMemoryAndRunsTheIncident(string defName, string button, string memory, string incident)
     {
         var ann = Add("Ann");
@@ -153,7 +154,7 @@ public class DisownTests
 
         Frame("Confirm");
         Assert.Empty(ann.relations.DirectRelations);
-        Assert.Equal(memory, Assert.Single(bob.needs.mood.thoughts.memories.Memories).def.defName);
+        Assert.Equal(memory, bob.needs.mood.thoughts.memories.Memories.SingleOrDefault()?.def.defName);
         Assert.Equal(incident != null, log.ToString().Contains(incident ?? "Incident "));
     }
 }
