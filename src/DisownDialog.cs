@@ -176,22 +176,22 @@ namespace Disownment
             var hdrRect = new Rect(inRect.x + 12f, inRect.y + 8f, inRect.width - 24f, 28f);
             // Font and anchor are global Text state, so they are saved and restored to keep Medium
             // and MiddleLeft from leaking into later drawing.
-            var prev = Text.Font;
+            var prevFont = Text.Font;
             var prevAnchor = Text.Anchor;
             Text.Font = GameFont.Medium;
             Text.Anchor = TextAnchor.MiddleLeft;
             Widgets.Label(hdrRect, "Selected: " + GetPawnDisplayName(pawn));
-            Text.Font = prev;
+            Text.Font = prevFont;
             Text.Anchor = prevAnchor;
 
             // Collect all pawns that have any relation with this pawn
-            var relatedMap = new Dictionary<Pawn, List<string>>();
+            var relatedDefNames = new Dictionary<Pawn, List<string>>();
             var relatedLabels = new Dictionary<Pawn, List<string>>();
 
             // Direct relations where this pawn is the source
             foreach (var r in pawn.relations.DirectRelations.Where(r => r.otherPawn != null))
             {
-                if (!relatedMap.TryGetValue(r.otherPawn, out var list)) { list = new List<string>(); relatedMap[r.otherPawn] = list; }
+                if (!relatedDefNames.TryGetValue(r.otherPawn, out var list)) { list = new List<string>(); relatedDefNames[r.otherPawn] = list; }
                 list.Add(r.def?.defName ?? "");
                 if (!relatedLabels.TryGetValue(r.otherPawn, out var lbls)) { lbls = new List<string>(); relatedLabels[r.otherPawn] = lbls; }
                 lbls.Add(NormalizeRelationLabel(r.def?.label ?? string.Empty, false, r.otherPawn));
@@ -208,7 +208,7 @@ namespace Disownment
                         var incoming = other.relations.DirectRelations.Where(r => r.otherPawn == pawn);
                         foreach (var r in incoming)
                         {
-                            if (!relatedMap.TryGetValue(other, out var list)) { list = new List<string>(); relatedMap[other] = list; }
+                            if (!relatedDefNames.TryGetValue(other, out var list)) { list = new List<string>(); relatedDefNames[other] = list; }
                             list.Add(r.def?.defName ?? "");
                             if (!relatedLabels.TryGetValue(other, out var lbls)) { lbls = new List<string>(); relatedLabels[other] = lbls; }
                             lbls.Add(NormalizeRelationLabel(r.def?.label ?? string.Empty, true, other));
@@ -219,7 +219,7 @@ namespace Disownment
             catch { /* best effort */ }
 
             // Snapshot of the related pawns; an empty set draws an empty scroll area.
-            var list2 = relatedMap.Keys.ToList();
+            var relatedPawns = relatedDefNames.Keys.ToList();
 
             float rowHeight = 92f;
             float spacing = 6f;
@@ -229,7 +229,7 @@ namespace Disownment
             // bottom, and each row takes 92 plus 6 spacing, so 5 related pawns need 490 of content
             // height.
             var outRect = new Rect(inRect.x, inRect.y + headerHeight, inRect.width, inRect.height - headerHeight - 16f);
-            var viewHeight = list2.Count * (rowHeight + spacing);
+            var viewHeight = relatedPawns.Count * (rowHeight + spacing);
             var viewWidth = outRect.width;
             // Reserve space for vertical scrollbar when content overflows
             float scrollbarWidth = 16f;
@@ -240,17 +240,17 @@ namespace Disownment
 
             Widgets.BeginScrollView(outRect, ref scrollPos, viewRect);
             float y = 0f;
-            for (int i = 0; i < list2.Count; i++)
+            for (int i = 0; i < relatedPawns.Count; i++)
             {
-                var other = list2[i];
+                var other = relatedPawns[i];
                 var rowRect = new Rect(0f, y, viewRect.width, rowHeight);
-                List<string> theyLabelsNarrow;
-                if (!relatedLabels.TryGetValue(other, out theyLabelsNarrow)) theyLabelsNarrow = new List<string>();
-                List<string> thisDef;
-                if (!relatedMap.TryGetValue(other, out thisDef)) thisDef = new List<string>();
+                List<string> relLabels;
+                if (!relatedLabels.TryGetValue(other, out relLabels)) relLabels = new List<string>();
+                List<string> relDefNames;
+                if (!relatedDefNames.TryGetValue(other, out relDefNames)) relDefNames = new List<string>();
                 // The last row omits its divider line.
-                bool isLast = i == list2.Count - 1;
-                DrawRow(rowRect, other, theyLabelsNarrow, thisDef, isLast);
+                bool isLast = i == relatedPawns.Count - 1;
+                DrawRow(rowRect, other, relLabels, relDefNames, isLast);
                 y += rowHeight + spacing;
             }
             Widgets.EndScrollView();
