@@ -53,7 +53,7 @@ namespace Disownment
         /// Gender.None, which NormalizeRelationLabel turns into neutral words such as Parent or
         /// Sibling.
         /// </summary>
-        private Verse.Gender GetPawnGender(Pawn p)
+        private Gender GetPawnGender(Pawn p)
         {
             if (p == null) return Gender.None;
             try
@@ -145,7 +145,7 @@ namespace Disownment
                 {
                     // Prefer a full representation if available
                     var nameType = p.Name.GetType();
-                    var m = nameType.GetMethod("ToStringFull", System.Type.EmptyTypes);
+                    var m = nameType.GetMethod("ToStringFull", Type.EmptyTypes);
                     if (m != null)
                     {
                         var r = m.Invoke(p.Name, null) as string;
@@ -492,8 +492,8 @@ namespace Disownment
             raw = raw.ToLowerInvariant();
             // determine gender of the other pawn when possible
             var otherGender = GetPawnGender(otherPawn);
-            bool isMale = otherGender == Verse.Gender.Male;
-            bool isFemale = otherGender == Verse.Gender.Female;
+            bool isMale = otherGender == Gender.Male;
+            bool isFemale = otherGender == Gender.Female;
 
             // Tested before the plain parent check because a birth-parent label also contains a
             // parent word and would otherwise lose its Birth prefix.
@@ -527,10 +527,9 @@ namespace Disownment
             }
             if (raw.Contains("brother") || raw.Contains("sister") || raw.Contains("sibling")) return isMale ? "Brother" : isFemale ? "Sister" : "Sibling";
             if (raw.Contains("fiance") || raw.Contains("fianc")) return isMale ? "Fiancé" : isFemale ? "Fiancée" : "Fiancé";
-            if (!raw.StartsWith("ex") && (raw.Contains("lover") || raw.Contains("romantic") || raw.Contains("romance"))) return isMale ? "Lover" : isFemale ? "Lover" : "Lover";
+            if (!raw.StartsWith("ex") && (raw.Contains("lover") || raw.Contains("romantic") || raw.Contains("romance"))) return "Lover";
             // Fallback: capitalize first letter of the def label (keeps specific defs like 'Cousin')
-            var result = char.ToUpper(raw[0]) + raw.Substring(1);
-            return result;
+            return char.ToUpper(raw[0]) + raw.Substring(1);
         }
     }
 
